@@ -65,6 +65,11 @@ namespace GUI.Win.Model
 
         public AbstractWebData BrowserData { get; }
 
+        public long? CookieCount => BrowserData.CookieCount;
+        public long? DownloadedItemsCount => BrowserData.DownloadedItemsCount;
+        public long? LoginCount => BrowserData.LoginCount;
+        public long? CachedItemsCount => BrowserData.CachedItemsCount;
+
         /// <summary>
         /// Null counts add zero. Example: History 120 pending, Cookies null pending and Cache 40
         /// not pending gives 120.
@@ -139,7 +144,7 @@ namespace GUI.Win.Model
             {
                 Cache = new BrowserManagerItemCategory(this, BrowserCategory.Cache, browserData.CachedItemsCount, true, Icons.folder, L._i(Strings.BrowserDataCleaningManager__ErrorCountTooltipCache_altxArgxContext, () => L.args(browserData.FriendlyName.Translation)));
                 Downloads = new BrowserManagerItemCategory(this, BrowserCategory.Downloads, browserData.DownloadedItemsCount, true, Icons.download_arrow, L._i(Strings.BrowserDataCleaningManager__ErrorCountTooltipDownloads_altxArgxContext, () => L.args(browserData.FriendlyName.Translation)));
-                Logins = new BrowserManagerItemCategory(this, BrowserCategory.Login, browserData.LoginCount, false, Icons.key, L._i(Strings.BrowserDataCleaningManager__ErrorCountTooltipLogins_altxArgxContext, () => L.args(browserData.FriendlyName.Translation)));
+                Logins = new BrowserManagerItemCategory(this, BrowserCategory.Logons, browserData.LoginCount, false, Icons.key, L._i(Strings.BrowserDataCleaningManager__ErrorCountTooltipLogins_altxArgxContext, () => L.args(browserData.FriendlyName.Translation)));
             }
 
             var tempList = new List<BrowserManagerItemCategory>
