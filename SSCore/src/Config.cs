@@ -15,6 +15,8 @@ namespace SSCore
 
         public string VpnApiBaseUrl { get; set; } = Setting("SECURITY_VPN_API_URL", "http://localhost:8787/vpnapi/");
 
+        public string WebsiteBaseUrl { get; set; } = Setting("SECURITY_WEBSITE_URL", "http://localhost:8787/web/");
+
         private static string Setting(string variable, string fallback)
         {
             var value = Environment.GetEnvironmentVariable(variable);

@@ -11,5 +11,12 @@ namespace SharedDesktop.UI
         /// Unix timestamp, seconds.
         /// </summary>
         public long LastVpnFreshCredentialFetchTimestamp { get; set; }
+
+        /// <summary>
+        /// Unix timestamp, seconds, UTC.
+        /// </summary>
+        public long BrowsersLastScannedUtc { get; set; }
+
+        public bool SuppressBrowsersSavedLoginsRemovalWarnings { get; set; }
     }
 }

@@ -80,10 +80,7 @@ namespace GUI.Win.ViewModel.SmartScan
 
         #region ExpanderHeaderTextPt1
 
-        /// <summary>
-        /// Uses HistoryCount even though the text says logins.
-        /// </summary>
-        public ITranslatable ExpanderHeaderTextPt1 => L._ip("{0} internet logins", "{0} internet logins", () => HistoryCount, () => L.args(HistoryCount));
+        public ITranslatable ExpanderHeaderTextPt1 => L._ip("{0} internet logins", "{0} internet logins", () => LogonsCount, () => L.args(LogonsCount));
 
         #endregion
 
@@ -100,10 +97,9 @@ namespace GUI.Win.ViewModel.SmartScan
             get
             {
                 var browsers = L._ip("browser", "browsers", () => WebBrowsers.Count, () => L.args(WebBrowsers.Count));
-                // Picks singular or plural by browser count, while the number shown is
-                // AllCategoryCount; with 2 browsers and 1 trace it reads "1 traces for 2
-                // browsers".
-                return L._ip("Adware found data in {0} trace for {1}", "Adware found data in {0} traces for {1}", () => WebBrowsers.Count, () => L.args(AllCategoryCount, browsers.Translation));
+                // Picks singular or plural by AllCategoryCount, the number shown; with 2
+                // browsers and 1 trace it reads "1 trace for browsers".
+                return L._ip("Adware found data in {0} trace for {1}", "Adware found data in {0} traces for {1}", () => AllCategoryCount, () => L.args(AllCategoryCount, browsers.Translation));
             }
         }
 
@@ -363,16 +359,16 @@ namespace GUI.Win.ViewModel.SmartScan
             if (!(parameter is BrowserManagerItemCategory category)) return;
             switch (category.Category)
             {
-                case BrowserCategory.Web:
+                case BrowserCategory.History:
                     ShowHistory(category);
                     break;
-                case BrowserCategory.Tracking:
+                case BrowserCategory.Cookies:
                     ShowCookies(category);
                     break;
-                case BrowserCategory.Downloaded:
+                case BrowserCategory.Downloads:
                     ShowDownloads(category);
                     break;
-                case BrowserCategory.Cached:
+                case BrowserCategory.Cache:
                     ShowCache(category);
                     break;
                 case BrowserCategory.Logons:

@@ -54,7 +54,7 @@ namespace GUI.Win.Notifications.LightBox.App
             HeaderText = headerText ?? L._i("Clear {0} recent websites?", () => L.args(browserData.FriendlyName.Translation));
             DescriptionText = descriptionText ?? L._i("Clearing your {0} website history can't be undone, so make sure you don't need it before continuing.", () => L.args(browserData.FriendlyName.Translation));
 
-            ButtonText = L._i("Clear {0} History");
+            ButtonText = L._i("Clear {0} History", () => L.args(browserData.FriendlyName.Translation));
             ButtonCommand = buttonCommand;
 
             // The text properties are get-only, so a language switch reaches the bindings only

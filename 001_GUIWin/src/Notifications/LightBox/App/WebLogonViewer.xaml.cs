@@ -52,7 +52,7 @@ namespace GUI.Win.Notifications.LightBox.App
             HeaderText = L._i("Clear {0} saved logins?", () => L.args(browserData.FriendlyName.Translation));
             DescriptionText = L._i("You will be logged out of all sites you are currently logged in to. This will not stop {0} from remembering logins.", () => L.args(browserData.FriendlyName.Translation));
 
-            ButtonText = L._i("Clear {0} History");
+            ButtonText = L._i("Clear {0} History", () => L.args(browserData.FriendlyName.Translation));
             ButtonCommand = buttonCommand;
 
             // Blank or whitespace-only usernames are overwritten in place. The "[Unknown]" label

@@ -1,0 +1,10 @@
+namespace GUI.Win.View
+{
+    public partial class Browsers
+    {
+        public Browsers()
+        {
+            InitializeComponent();
+        }
+    }
+}

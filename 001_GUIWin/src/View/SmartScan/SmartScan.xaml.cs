@@ -1,0 +1,10 @@
+namespace GUI.Win.View.SmartScan
+{
+    public partial class SmartScan
+    {
+        public SmartScan()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GUI.Win.View.SmartScan
+{
+    public partial class TrackingCookiesResults
+    {
+        public TrackingCookiesResults()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Engine.Win;
+using Engine.Win.SSApp;
+using GetText;
+using GUI.Win.Notifications.LightBox.App;
+using GUI.Win.Notifications.LightBox.Marketing;
+using SharedDesktop.Website;
+using SSCore;
+using Utilzr.WPF;
+using Utilzr.WPF.Model;
+using Utilzr.WPF.Util;
+
+namespace GUI.Win.ViewModel
+{
+    /// <summary>
+    /// The main window: its screens and the lightbox shown over them. The Show calls may come from
+    /// any thread; the lightboxes are built on the UI thread.
+    /// </summary>
+    public class MainWindowViewModel : ParentViewModel
+    {
+        private static MainWindowViewModel _instance;
+        private LightBoxInfo _currentLightBox = LightBoxInfo.Empty();
+
+        public static MainWindowViewModel Instance => _instance ??= new MainWindowViewModel();
+
+        public LightBoxInfo CurrentLightBox
+        {
+            get => _currentLightBox;
+            set
+            {
+                if (Equals(_currentLightBox, value)) return;
+                _currentLightBox = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public void CloseCurrentLightBox()
+        {
+            CurrentLightBox.Show = false;
+        }
+
+        public void ShowErrorLightgbox(ITranslatable message)
+        {
+            ShowLightBox(() => new Warning
+            {
+                Title = L._i("Something went wrong"),
+                Message = message,
+                ButtonMessage = L._i("OK"),
+                ButtonCommand = new RelayCommand(obj => CloseCurrentLightBox())
+            });
+        }
+
+        /// <summary>
+        /// The paywall a free account meets; its button opens the upgrade page with the origin.
+        /// </summary>
+        public void ShowFreeUserPaywallLightBox(string productCode, ITranslatable title, ITranslatable subtitle, ITranslatable text, ITranslatable buttonText, SS_URL_ORIGIN origin, string icon, Action closedCallback)
+        {
+            AppCenterHelper.TrackEvent("FREE_USER_PAYWALL", new Dictionary<string, string> { ["product"] = productCode, ["origin"] = origin.ToString() });
+
+            void close()
+            {
+                CloseCurrentLightBox();
+                closedCallback?.Invoke();
+            }
+
+            ShowLightBox(() => new FreeUserPaywall(title, subtitle, text, buttonText, icon, () =>
+            {
+                AppState.WebsiteLinks.LoginToWebsite(SS_URL.UpgradeNextGen, origin);
+                close();
+            }, close));
+        }
+
+        /// <summary>
+        /// Shown to free and trial accounts after a clean: what was cleared and what the account
+        /// is restricted to, with an upgrade button that opens the upgrade page with the origin.
+        /// </summary>
+        public void ShowFreeOrTrialUserNagLightBox(ITranslatable title, ITranslatable message, List<FreeAndTrialNagDataPoint> dataPoints, ITranslatable restrictionDisplayText, SS_URL_ORIGIN origin, SS_URL_ORIGIN marketingOrigin, string productCode, string[] metricSummaryItems)
+        {
+            AppCenterHelper.TrackEvent("FREE_OR_TRIAL_NAG", new Dictionary<string, string>
+            {
+                ["product"] = productCode,
+                ["origin"] = origin.ToString(),
+                ["marketingOrigin"] = marketingOrigin.ToString(),
+                ["summary"] = string.Join("; ", metricSummaryItems)
+            });
+
+            ShowLightBox(() => new FreeAndTrialNag(title, message, dataPoints, restrictionDisplayText, () =>
+            {
+                AppState.WebsiteLinks.LoginToWebsite(SS_URL.UpgradeNextGen, origin);
+                CloseCurrentLightBox();
+            }, CloseCurrentLightBox));
+        }
+
+        /// <summary>
+        /// Tells the user a clean has finished, unless another lightbox (such as the nag) is
+        /// already showing.
+        /// </summary>
+        public void ShowPostCleanLightbox(bool somethingCleaned)
+        {
+            if (!somethingCleaned || CurrentLightBox.Show)
+                return;
+
+            ShowLightBox(() => new Warning
+            {
+                Title = L._i("Cleaning finished"),
+                Message = L._i("The browser data you selected has been cleared."),
+                ButtonMessage = L._i("OK"),
+                ButtonCommand = new RelayCommand(obj => CloseCurrentLightBox())
+            });
+        }
+
+        private void ShowLightBox(Func<FrameworkElement> create)
+        {
+            Application.Current.Dispatcher.SafeInvoke(() => CurrentLightBox = new LightBoxInfo(create(), true, true));
+        }
+    }
+}

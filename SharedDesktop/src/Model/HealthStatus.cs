@@ -1,0 +1,9 @@
+namespace SharedDesktop.Model
+{
+    public enum HealthStatus
+    {
+        Good,
+        Warning,
+        Critical
+    }
+}
