@@ -1,3 +1,4 @@
+using System;
 using System.Security;
 using Utilizr;
 
@@ -8,7 +9,10 @@ namespace SSCore
     /// </summary>
     public class ApiCredentials : Loadable<ApiCredentials>
     {
-        public string ApiKey { get; set; }
+        /// <summary>
+        /// Starts from the SECURITY_API_KEY environment variable when it is set.
+        /// </summary>
+        public string ApiKey { get; set; } = Environment.GetEnvironmentVariable("SECURITY_API_KEY");
 
         public string DalrotiaVpnUser { get; set; }
         public string EncryptedDalrotiaVpnToken { get; set; }

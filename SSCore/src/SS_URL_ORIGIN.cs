@@ -10,6 +10,7 @@ namespace SSCore
         ScanResults_Upgrade_FreePlus_Start_From_Free,
         ScanResults_Upgrade_PFEVAL_Premium,
         ScanResults_Upgrade_PFEVAL_Premium_From_Trial,
-        ScanResults_Upgrade_Livescan_Start
+        ScanResults_Upgrade_Livescan_Start,
+        AddonExpired_BuyNow
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for the account and VPN API servers, which are not part of this repository. It serves,
 // on 127.0.0.1, what SSCore's requests ask for, computed from data.json: the Dalrotia VPN account
 // (a token and expiry it issues), the Dalrotia regions and OpenVPN config, the Fenrivan OpenVPN
-// config, locations with nodes and the caller's location, and the Fenrivan VPN account. Its
-// licence endpoint always refuses.
+// config, locations with nodes and the caller's location, the Fenrivan VPN account, and the
+// account for the stored sign-in key: unpaid, created when the server started, its subscription
+// ended. Its licence endpoint always refuses; a sign-in key other than the data's is refused.
+// Website links get a plain page naming what was asked for.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -20,6 +22,7 @@ namespace ApiServer
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly JsonObject _data;
+        private readonly DateTimeOffset _startedUtc = DateTimeOffset.UtcNow;
         private string _fenrivanPassword;
         private string _fenrivanIkevPassword;
 
@@ -72,9 +75,10 @@ namespace ApiServer
             Requests.Enqueue(path + context.Request.Url.Query);
 
             var (status, body) = Answer(path, context.Request);
-            var bytes = Encoding.UTF8.GetBytes(body.ToJsonString());
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
+            var page = path.StartsWith("web/") ? $"<html><body><h1>Website stand-in</h1><p>{WebUtility.HtmlEncode(path + context.Request.Url.Query)}</p></body></html>" : null;
+            var bytes = Encoding.UTF8.GetBytes(page ?? body.ToJsonString());
+            context.Response.StatusCode = page != null ? 200 : status;
+            context.Response.ContentType = page != null ? "text/html" : "application/json";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes);
             context.Response.Close();
@@ -88,6 +92,17 @@ namespace ApiServer
 
             switch (path)
             {
+                case "api/account":
+                    if (request.Headers["Authorization"] != "Bearer " + (string)user["apiKey"])
+                        return (401, new JsonObject { ["error"] = "Sign-in refused" });
+                    return Ok(new JsonObject
+                    {
+                        ["accountType"] = "Free",
+                        ["email"] = (string)user["email"],
+                        ["createdUtc"] = _startedUtc.ToUnixTimeSeconds(),
+                        ["expiresUtc"] = DateTimeOffset.UtcNow.AddDays(-(int)user["subscriptionEndedDaysAgo"]).ToUnixTimeSeconds()
+                    });
+
                 case "api/dalrotia/account":
                     var expires = DateTimeOffset.UtcNow.AddDays((int)_data["tokenLifetimeDays"]).ToUnixTimeSeconds();
                     return Ok(new JsonObject { ["userName"] = (string)user["userName"], ["token"] = NewSecret(), ["expires"] = expires });

@@ -1,13 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
 using Engine.Win;
 using Engine.Win.SSApp;
 using GetText;
+using GUI.Win.Notifications.LightBox.Account;
 using GUI.Win.Notifications.LightBox.App;
 using GUI.Win.Notifications.LightBox.Marketing;
+using GUI.Win.ViewModel.Settings;
+using GUI.Win.ViewModel.SmartScan;
+using SharedDesktop;
+using SharedDesktop.UI;
 using SharedDesktop.Website;
 using SSCore;
+using SSCore.Api;
+using SSCore.User;
+using Utilizr;
 using Utilzr.WPF;
 using Utilzr.WPF.Model;
 using Utilzr.WPF.Util;
@@ -22,8 +32,90 @@ namespace GUI.Win.ViewModel
     {
         private static MainWindowViewModel _instance;
         private LightBoxInfo _currentLightBox = LightBoxInfo.Empty();
+        private NavigationItemViewModel _selectedNavItem;
+        private DispatcherTimer _scheduledScanTimer;
 
         public static MainWindowViewModel Instance => _instance ??= new MainWindowViewModel();
+
+        public string Title => Loadable<Config>.Instance.BrandDisplayName;
+
+        public List<NavigationItemViewModel> NavItems { get; }
+
+        public NavigationItemViewModel SelectedNavItem
+        {
+            get => _selectedNavItem;
+            set
+            {
+                if (Equals(_selectedNavItem, value)) return;
+                if (_selectedNavItem != null) _selectedNavItem.IsSelected = false;
+                _selectedNavItem = value;
+                if (value != null) value.IsSelected = true;
+                OnPropertyChanged();
+            }
+        }
+
+        protected MainWindowViewModel()
+        {
+            NavItems = new INavigationProvider[] { SmartScanViewModel.Instance, BrowsersViewModel.Instance, SettingsViewModel.Instance }
+                .Select(p => p.NavItemVm)
+                .ToList();
+            SelectedNavItem = NavItems.FirstOrDefault(n => n.IsSelected) ?? NavItems[0];
+        }
+
+        /// <summary>
+        /// Checks the account, showing the expired lightbox when its subscription has ended, and
+        /// starts SmartScan whenever the chosen interval has passed since the last one.
+        /// </summary>
+        public void Start()
+        {
+            AppState.RefreshAccount(new APIClient(), account =>
+            {
+                if (account.SubscriptionExpired)
+                    ShowAddonExpired();
+            });
+
+            _scheduledScanTimer = new DispatcherTimer { Interval = TimeSpan.FromMinutes(1) };
+            _scheduledScanTimer.Tick += (s, e) => RunScheduledScan();
+            _scheduledScanTimer.Start();
+            RunScheduledScan();
+        }
+
+        private void RunScheduledScan()
+        {
+            var state = Loadable<UIState>.Instance;
+            if (state.ScheduledScanInterval.IsDue(state.LastSmartScanUtc, DateTime.UtcNow))
+                SmartScanViewModel.Instance.Start();
+        }
+
+        private static ITranslatable AddonName => L._i("{0} Premium", () => L.args(Loadable<Config>.Instance.BrandDisplayName));
+
+        private void ShowAddonExpired()
+        {
+            ShowLightBox(() => new AddonExpired(
+                L._i("Your {0} has expired", () => L.args(AddonName.Translation)),
+                L._i("Browser cleaning and the Web Shield are no longer fully available."),
+                L._i("Renew now to keep cleaning your browsers and browsing safely."),
+                "addon_expired",
+                BuyNow));
+        }
+
+        /// <summary>
+        /// Opens the upgrade page and waits on the account check: still unpaid, the order is
+        /// shown as processing; paid, the lightbox closes.
+        /// </summary>
+        private void BuyNow()
+        {
+            ShowLightBox(() => new InAppPurchase());
+            AppState.WebsiteLinks.LoginToWebsite(SS_URL.UpgradeNextGen, SS_URL_ORIGIN.AddonExpired_BuyNow);
+
+            AppState.RefreshAccount(new APIClient(), account =>
+            {
+                if (account.IsFreeOrEvaluation || account.SubscriptionExpired)
+                    ShowLightBox(() => new InAppPurchaseOrderProcessing(AddonName, SS_URL_ORIGIN.AddonExpired_BuyNow, CloseCurrentLightBox));
+                else
+                    Application.Current.Dispatcher.SafeInvoke(CloseCurrentLightBox);
+            });
+        }
 
         public LightBoxInfo CurrentLightBox
         {

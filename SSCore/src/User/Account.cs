@@ -51,5 +51,10 @@ namespace SSCore.User
         /// Whole days left until the account expires, rounded up.
         /// </summary>
         public int DaysUntilExpiry => Math.Max(0, (int)Math.Ceiling((Expires - DateTime.UtcNow).TotalDays));
+
+        /// <summary>
+        /// The account had a subscription or trial, and its end has passed.
+        /// </summary>
+        public bool SubscriptionExpired => ExpiresUtc > 0 && DateTime.UtcNow >= Expires;
     }
 }

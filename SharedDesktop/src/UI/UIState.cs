@@ -18,5 +18,12 @@ namespace SharedDesktop.UI
         public long BrowsersLastScannedUtc { get; set; }
 
         public bool SuppressBrowsersSavedLoginsRemovalWarnings { get; set; }
+
+        public ScheduledScanInterval ScheduledScanInterval { get; set; } = ScheduledScanInterval.Weekly;
+
+        /// <summary>
+        /// Unix timestamp, seconds, UTC, of the last SmartScan started.
+        /// </summary>
+        public long LastSmartScanUtc { get; set; }
     }
 }

@@ -9,6 +9,9 @@ using GetText;
 using GUI.Win.Model;
 using GUI.Win.ViewModel.SmartScan.Privacy;
 using SharedDesktop.Model;
+using SharedDesktop.UI;
+using Utilizr;
+using Utilizr.Conversion;
 using Utilizr.Logging;
 using Utilzr.WPF;
 using Utilzr.WPF.Model;
@@ -162,6 +165,8 @@ namespace GUI.Win.ViewModel.SmartScan
             ProgressPercent = 0;
             _pendingSegments = _scanners.Count;
             IsScanning = true;
+            Loadable<UIState>.Instance.LastSmartScanUtc = DateTime.UtcNow.ToUnixTimestamp();
+            Loadable<UIState>.SaveInstanceAsync();
 
             foreach (var scanner in _scanners)
                 scanner.StartScanAsSmartScanSegment();

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using Engine.Win.SSApp.AppState;
+using static Engine.Win.SSApp.AppState;
 using GetText;
 using GUI.Win.Platform;
 using SharedDesktop.Analytics;

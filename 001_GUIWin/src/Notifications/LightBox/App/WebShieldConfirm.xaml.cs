@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Engine.Win.SSApp.AppState;
+using static Engine.Win.SSApp.AppState;
 using Engine.Win.UrlBlock;
 using GetText;
 using GUI.Win.Model;
@@ -46,7 +46,7 @@ namespace GUI.Win.Notifications.LightBox.App
         public WebShieldConfirm(string webpage, Action closeAction)
             : base(
                 L._i("Are you sure?"),
-                L._i("Only local {0} users will have access to this URL"),
+                L._i("Only local {0} users will have access to this URL", () => L.args(Utilizr.Loadable<SSCore.Config>.Instance.BrandDisplayName)),
                 L._i("Confirm Add"),
                 L._i("Cancel"))
         {

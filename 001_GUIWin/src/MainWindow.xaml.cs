@@ -1,0 +1,10 @@
+namespace GUI.Win
+{
+    public partial class MainWindow
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GUI.Win.View
+{
+    public partial class Settings
+    {
+        public Settings()
+        {
+            InitializeComponent();
+        }
+    }
+}
