@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Windows;
 using Engine.Win.SSApp;
+using GetText;
 using GUI.Win.Platform;
 using GUI.Win.ViewModel;
 
@@ -10,6 +12,8 @@ namespace GUI.Win
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+
+            L.SetLanguage(CultureInfo.CurrentUICulture.IetfLanguageTag);
 
             AppState.WebsiteLinks = new BrowserWebsiteLinks();
             new MainWindow { DataContext = MainWindowViewModel.Instance }.Show();
