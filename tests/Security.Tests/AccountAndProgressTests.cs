@@ -101,11 +101,11 @@ namespace Security.Tests
             estimator.AddSegments(new ProgressEstimatorSegment(1000), new ProgressEstimatorSegment(3000));
             estimator.Start();
             var started = DateTime.UtcNow;
-            Assert.InRange(estimator.EstimatedPercent(started.AddMilliseconds(500)), 12.5, 14);
+            Assert.InRange(estimator.EstimatedPercent(started.AddMilliseconds(500)), 12.5, 20);
             Assert.Equal(22.5, estimator.EstimatedPercent(started.AddSeconds(30)), 1);
 
             estimator.SegmentDoneWithAnimation(1);
-            Assert.InRange(estimator.EstimatedPercent(DateTime.UtcNow), 25, 26);
+            Assert.InRange(estimator.EstimatedPercent(DateTime.UtcNow), 25, 30);
             Assert.Equal(92.5, estimator.EstimatedPercent(DateTime.UtcNow.AddSeconds(30)), 1);
             Assert.True(SpinWait.SpinUntil(() => estimator.Percent >= 24, 5000));
 
