@@ -16,8 +16,6 @@ namespace GetText
         /// </summary>
         public static event EventHandler LocaleChanged;
 
-        public static string CurrentLanguage => _currentLanguage;
-
         public static void SetLanguage(string ietfLanguageTag)
         {
             if (string.Equals(_currentLanguage, ietfLanguageTag, StringComparison.OrdinalIgnoreCase))

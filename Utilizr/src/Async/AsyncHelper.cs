@@ -47,10 +47,5 @@ namespace Utilizr.Async
                 return null;
             }, callback, isBackground);
         }
-
-        public static void EndExecute(IAsyncResult result)
-        {
-            AsyncHelper<object>.EndExecute(result);
-        }
     }
 }
