@@ -762,8 +762,8 @@ namespace GUI.Win.ViewModel
             catch (Exception ex) { Log.Exception(this.LogCat, ex); }
         }
         /// <summary>
-        /// On cancel the state is reset and EndExecute is never called. Otherwise the results are
-        /// shown and ScanCompleted is raised.
+        /// On cancel the state is reset, SmartScanError ends a SmartScan waiting for this scan, and
+        /// EndExecute is never called. Otherwise the results are shown and ScanCompleted is raised.
         /// </summary>
         private void ScanCompleteCallback(IAsyncResult result)
         {
@@ -772,6 +772,7 @@ namespace GUI.Win.ViewModel
                 if (_cancelScan)
                 {
                     this.ResetValues();
+                    this.OnSmartScanError();
                     return;
                 }
 
@@ -875,16 +876,15 @@ namespace GUI.Win.ViewModel
         }
 
         /// <summary>
-        /// The flag is set first so the background loop stops at its next check. The reset and view
-        /// change run on the UI thread.
+        /// The reset and view change run on the UI thread. The flag is set after the reset, which
+        /// clears it, so the background loop stops at its next check.
         /// </summary>
         public void StopScan(object parameter = null)
         {
-            _cancelScan = true;
-
             Application.Current.Dispatcher.SafeInvoke(() =>
             {
                 this.ResetValues();
+                _cancelScan = true;
                 this.NavItemVm.View = this._guiScan;
             });
         }
@@ -1056,7 +1056,7 @@ namespace GUI.Win.ViewModel
 
             // Clamped so the total stays at zero or above.
             this._cookiesDataPoint.Total = Math.Max(0, this._cookiesDataPoint.Total - 1);
-            browser.Cookies.DecreaseTotal(1);
+            browser?.Cookies.DecreaseTotal(1);
 
             this.OnPropertyChanged(
                 afc.ary.iz(),

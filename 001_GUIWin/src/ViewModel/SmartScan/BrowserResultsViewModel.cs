@@ -446,9 +446,9 @@ namespace GUI.Win.ViewModel.SmartScan
                 OnPropertyChanged(nameof(BrowserManagerItem.CachedItemsCount));
             }
 
-            // The cookie total and the overall total change after a clean and have to be
-            // recalculated by bindings.
-            OnPropertyChanged(nameof(CookieCount), nameof(HasResults), nameof(AllCategoryCount));
+            // The cookie total, the overall total and the headers built from them change after a
+            // clean and have to be recalculated by bindings.
+            OnPropertyChanged(nameof(CookieCount), nameof(HasResults), nameof(AllCategoryCount), nameof(ExpanderHeaderText), nameof(ExpanderHeaderTextPt1), nameof(ExpanderHeaderTextPt2));
             if (webBrowser != null)
                 notify(webBrowser);
             else

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using Engine.Win;
 using GetText;
+using GUI.Win.Controls;
 using GUI.Win.Model;
 using GUI.Win.ViewModel.SmartScan.Privacy;
 using SharedDesktop.Model;
@@ -155,9 +156,13 @@ namespace GUI.Win.ViewModel.SmartScan
             };
         }
 
+        /// <summary>
+        /// Does not start while the browser scanner is busy with a scan or clean of its own, as it
+        /// would not scan for this SmartScan.
+        /// </summary>
         public void Start()
         {
-            if (IsScanning) return;
+            if (IsScanning || BrowsersViewModel.Instance.ProgressState != OperationControlState.Stopped) return;
 
             DismissResults();
             ScanNothingActioned = true;
@@ -202,10 +207,15 @@ namespace GUI.Win.ViewModel.SmartScan
             });
         }
 
+        /// <summary>
+        /// A scanner stopped without results (its scan was cancelled): the SmartScan ends with none.
+        /// </summary>
         private void Scanner_SmartScanError(object sender, SmartScanEventArgs e)
         {
-            Log.Warning(LogCat, "{0} failed during SmartScan: {1}", ((ISmartScanScannerViewModel)sender).ScannerKeyName, e.Message);
-            Scanner_ScanCompleted(sender, e);
+            if (!IsScanning) return;
+
+            Log.Warning(LogCat, "{0} stopped during SmartScan: {1}", ((ISmartScanScannerViewModel)sender).ScannerKeyName, e.Message);
+            IsScanning = false;
         }
 
         private void Scanner_ProgressPercentChanged(object sender, PercentEventArgs e)

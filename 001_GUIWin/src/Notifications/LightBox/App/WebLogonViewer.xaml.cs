@@ -57,7 +57,7 @@ namespace GUI.Win.Notifications.LightBox.App
 
             // Blank or whitespace-only usernames are overwritten in place. The "[Unknown]" label
             // therefore stays on the browser's own login objects after this panel is gone.
-            foreach (var login in _browser.Logins)
+            foreach (var login in _browser.Logins ?? new List<WebsiteLoginInfo>())
             {
                 if (string.IsNullOrWhiteSpace(login.Username))
                 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using GetText;
+using GUI.Win.Util;
 using GUI.Win.View.SmartScan;
 using SystemToolsWindows.WebData.Implementation;
 using Utilizr.Extensions;
@@ -69,6 +70,10 @@ namespace GUI.Win.ViewModel.SmartScan.Privacy
 
         public void RemoveCookie(TrackingCookie item)
         {
+            // Removing data goes through the same restriction check, and paywall, as cleaning.
+            if (!UserEnvironment.CanPreformRestrictionCheck(BrowsersViewModel.Instance))
+                return;
+
             try
             {
                 item.BrowserData.DeleteCookie(item.Cookie);
