@@ -52,9 +52,11 @@ namespace VpnExample
             Console.WriteLine($"WfpRemoteIps: {provider.WfpRemoteIps().Count} entries: " + string.Join(", ", provider.WfpRemoteIps().Select(a => a.szIpAddr)));
             Console.WriteLine($"WfpLocalIps: {provider.WfpLocalIps().Count} entries");
 
+            // Dalrotia's clear forgets the token, the IKEv2 password; Fenrivan's the OpenVPN user and password.
             provider.ClearForAuthFailure();
-            var cleared = provider.GetUserPass(ConnectionType.IKEv2);
-            Console.WriteLine($"After ClearForAuthFailure: IKEv2 user={cleared.UserName ?? "(none)"} password length={cleared.Password.Length}");
+            var clearedType = provider.ServiceProvider == ServiceProvider.Fenrivan ? ConnectionType.OpenVPN : ConnectionType.IKEv2;
+            var cleared = provider.GetUserPass(clearedType);
+            Console.WriteLine($"After ClearForAuthFailure: {clearedType} user={cleared.UserName ?? "(none)"} password length={cleared.Password.Length}");
         }
     }
 }

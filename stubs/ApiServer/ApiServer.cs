@@ -2,8 +2,9 @@
 // on 127.0.0.1, what SSCore's requests ask for, computed from data.json: the Dalrotia VPN account
 // (a token and expiry it issues), the Dalrotia regions and OpenVPN config, the Fenrivan OpenVPN
 // config, locations with nodes and the caller's location, the Fenrivan VPN account, and the
-// account for the stored sign-in key: unpaid, created when the server started, its subscription
-// ended. Its licence endpoint always refuses; a sign-in key other than the data's is refused.
+// account for the stored sign-in key: unpaid, created and its subscription ended as long ago as
+// the data says. Its licence endpoint always refuses; a sign-in key other than the data's is
+// refused the account and both VPN accounts.
 // Website links get a plain page naming what was asked for.
 using System;
 using System.Collections.Concurrent;
@@ -22,7 +23,6 @@ namespace ApiServer
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly JsonObject _data;
-        private readonly DateTimeOffset _startedUtc = DateTimeOffset.UtcNow;
         private string _fenrivanPassword;
         private string _fenrivanIkevPassword;
 
@@ -90,16 +90,17 @@ namespace ApiServer
             var locations = _data["fenrivanLocations"].AsArray();
             var user = _data["user"];
 
+            if ((path == "api/account" || path == "api/dalrotia/account" || path == "api/vpn/account") && request.Headers["Authorization"] != "Bearer " + (string)user["apiKey"])
+                return (401, new JsonObject { ["error"] = "Sign-in refused" });
+
             switch (path)
             {
                 case "api/account":
-                    if (request.Headers["Authorization"] != "Bearer " + (string)user["apiKey"])
-                        return (401, new JsonObject { ["error"] = "Sign-in refused" });
                     return Ok(new JsonObject
                     {
                         ["accountType"] = "Free",
                         ["email"] = (string)user["email"],
-                        ["createdUtc"] = _startedUtc.ToUnixTimeSeconds(),
+                        ["createdUtc"] = DateTimeOffset.UtcNow.AddDays(-(int)user["createdDaysAgo"]).ToUnixTimeSeconds(),
                         ["expiresUtc"] = DateTimeOffset.UtcNow.AddDays(-(int)user["subscriptionEndedDaysAgo"]).ToUnixTimeSeconds()
                     });
 

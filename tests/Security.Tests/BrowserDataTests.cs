@@ -13,11 +13,12 @@ namespace Security.Tests
 {
     /// <summary>
     /// A Chrome profile made in a temporary local application data folder: 3 history entries, 2
-    /// downloads, 4 cookies, 2 saved logins and 3 cache files.
+    /// downloads, 4 cookies, 2 saved logins and 3 cache files. The roaming folder is inside it.
     /// </summary>
     public class ChromeProfile : IDisposable
     {
         public string LocalAppData { get; } = Path.Combine(Path.GetTempPath(), "security-appdata-" + Guid.NewGuid().ToString("N"));
+        public string RoamingAppData => Path.Combine(LocalAppData, "Roaming");
         public string Folder => Path.Combine(LocalAppData, "Google", "Chrome", "User Data", "Default");
 
         public ChromeProfile()
@@ -44,6 +45,7 @@ namespace Security.Tests
                 File.WriteAllText(Path.Combine(Folder, "Cache", file), "cached");
             }
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", LocalAppData);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", RoamingAppData);
         }
 
         public void Sql(string file, params string[] statements)
@@ -72,6 +74,7 @@ namespace Security.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
             Directory.Delete(LocalAppData, true);
         }
     }
@@ -137,10 +140,49 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void A_store_locked_by_the_running_browser_gives_no_count_at_once()
+        {
+            using var browserConnection = new SqliteConnection($"Data Source={Path.Combine(_profile.Folder, "History")};Pooling=False");
+            browserConnection.Open();
+            using (var command = browserConnection.CreateCommand())
+            {
+                command.CommandText = "PRAGMA locking_mode=EXCLUSIVE; BEGIN EXCLUSIVE; COMMIT;";
+                command.ExecuteNonQuery();
+            }
+
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            var browser = _profile.ScanBrowser();
+
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 10);
+            Assert.Null(browser.HistoryCount);
+            Assert.Null(browser.DownloadedItemsCount);
+            Assert.Equal(4, browser.CookieCount);
+        }
+
+        [Fact]
+        public void Opera_stores_are_read_from_roaming_app_data_and_its_cache_from_local()
+        {
+            var profile = Path.Combine(_profile.RoamingAppData, "Opera Software", "Opera Stable");
+            var cache = Path.Combine(_profile.LocalAppData, "Opera Software", "Opera Stable", "Cache");
+            Directory.CreateDirectory(profile);
+            Directory.CreateDirectory(cache);
+            File.Copy(Path.Combine(_profile.Folder, "History"), Path.Combine(profile, "History"));
+            File.WriteAllText(Path.Combine(cache, "data_0"), "cached");
+
+            var opera = WebDataManagement.Create(null).Browsers.Single(b => b.WebBrowser == Browser.Opera);
+            opera.TryGetHistory();
+            opera.TryGetCachedItems();
+            Assert.Equal((3, 1), (opera.HistoryCount, opera.CachedItemsCount));
+
+            opera.ClearCachedItems();
+            Assert.False(File.Exists(Path.Combine(cache, "data_0")));
+        }
+
+        [Fact]
         public void Missing_stores_and_browsers_hold_nothing()
         {
             File.Delete(Path.Combine(_profile.Folder, "Login Data"));
-            Directory.CreateDirectory(Path.Combine(_profile.LocalAppData, "Opera Software", "Opera GX Stable"));
+            Directory.CreateDirectory(Path.Combine(_profile.RoamingAppData, "Opera Software", "Opera GX Stable"));
 
             var browsers = WebDataManagement.Create(null).Browsers;
             Assert.Equal(new[] { Browser.Chrome, Browser.OperaGX }, browsers.Select(b => b.WebBrowser));

@@ -34,6 +34,7 @@ namespace Security.Tests
             Server.Start();
             Loadable<Config>.Instance.ApiBaseUrl = $"http://127.0.0.1:{port}/api/";
             Loadable<Config>.Instance.VpnApiBaseUrl = $"http://127.0.0.1:{port}/vpnapi/";
+            Loadable<ApiCredentials>.Instance.ApiKey = "demo-key";
         }
 
         public static int Count(string path) => Server.Requests.Count(p => p == path);

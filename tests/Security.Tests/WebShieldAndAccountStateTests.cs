@@ -68,7 +68,7 @@ namespace Security.Tests
             Assert.Equal(AccountType.Free, account.AccountType);
             Assert.Equal("demo.user@example.com", account.Email);
             Assert.True(account.SubscriptionExpired);
-            Assert.True(account.IsFreeScanTrial);
+            Assert.True(account.FreeScanGracePeriodExpired);
 
             Loadable<ApiCredentials>.Instance.ApiKey = "someone-else";
             Refresh();
@@ -81,6 +81,7 @@ namespace Security.Tests
 
             AppState.AccountTypeChanged -= onChanged;
             AppState.LoggedOut -= onLoggedOut;
+            Loadable<ApiCredentials>.Instance.ApiKey = "demo-key";
         }
 
         private static void Refresh()

@@ -10,16 +10,19 @@ namespace SystemToolsWindows.WebData.Implementation
 {
     /// <summary>
     /// A Chromium-family browser profile: History (urls, visits, downloads), Cookies (or
-    /// Network/Cookies), Login Data, all SQLite, and the Cache folder.
+    /// Network/Cookies), Login Data, all SQLite, and the Cache folder, which may be kept in another
+    /// profile folder.
     /// </summary>
     public class ChromiumWebData : AbstractWebData
     {
         private readonly string _profileFolder;
+        private readonly string _cacheProfileFolder;
         private readonly string _processName;
 
-        public ChromiumWebData(Browser browser, string profileFolder, string processName) : base(browser)
+        public ChromiumWebData(Browser browser, string profileFolder, string cacheProfileFolder, string processName) : base(browser)
         {
             _profileFolder = profileFolder;
+            _cacheProfileFolder = cacheProfileFolder;
             _processName = processName;
         }
 
@@ -29,7 +32,7 @@ namespace SystemToolsWindows.WebData.Implementation
 
         private string HistoryFile => Path.Combine(_profileFolder, "History");
         private string LoginFile => Path.Combine(_profileFolder, "Login Data");
-        private string CacheFolder => Path.Combine(_profileFolder, "Cache");
+        private string CacheFolder => Path.Combine(_cacheProfileFolder, "Cache");
         private string CookiesFile
         {
             get
@@ -128,9 +131,13 @@ namespace SystemToolsWindows.WebData.Implementation
             transaction.Commit();
         }
 
+        /// <summary>
+        /// A store locked by the running browser fails at its first busy answer: a negative timeout
+        /// stops the reader from retrying it (0 would retry for ever, the default for 30 s).
+        /// </summary>
         private static SqliteConnection Open(string file, SqliteOpenMode mode)
         {
-            var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Mode = mode, Pooling = false }.ToString());
+            var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Mode = mode, Pooling = false, DefaultTimeout = -1 }.ToString());
             connection.Open();
             return connection;
         }
