@@ -191,7 +191,7 @@ namespace GUI.Win.Model
         {
             // Re-raises the texts that depend on the current locale; each category then refreshes
             // its own texts.
-            OnPropertyChanged(nameof(GenericBrowserOpenErrorTooltipText), nameof(CleanButtonText), nameof(ItemsToClearCount), nameof(TotalItemCountErrorText), nameof(ErrorBecauseOpenDuringWork), nameof(GroupBoxErrorTitle));
+            OnPropertyChanged(nameof(GenericBrowserOpenErrorTooltipText), nameof(CleanButtonText), nameof(ItemsToClearCount), nameof(TotalItemCountErrorText), nameof(ErrorBecauseOpenDuringWork), nameof(GroupBoxTitle), nameof(GroupBoxErrorTitle));
             AllCategories.ForEach(p => p.InvalidateLocale());
         }
 

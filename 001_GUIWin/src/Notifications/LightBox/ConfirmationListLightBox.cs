@@ -52,11 +52,13 @@ namespace GUI.Win.Notifications.LightBox
             ConfirmText = confirmText;
             CancelText = cancelText;
 
-            L.LocaleChanged += (s, e) =>
+            EventHandler localeChanged = (s, e) =>
             {
                 foreach (var name in new[] { nameof(Title), nameof(Message), nameof(ConfirmText), nameof(CancelText), nameof(Items) })
                     OnPropertyChanged(name);
             };
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
 
         protected virtual void OnPropertyChanged(string propertyName)

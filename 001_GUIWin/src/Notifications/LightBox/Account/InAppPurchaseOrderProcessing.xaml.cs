@@ -86,7 +86,9 @@ namespace GUI.Win.Notifications.LightBox.Account
 
             // Re-raising every text property lets the bindings fetch translations for the new
             // language.
-            L.LocaleChanged += (s, e) => InitText();
+            EventHandler localeChanged = (s, e) => InitText();
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
 
         }
 

@@ -61,10 +61,12 @@ namespace GUI.Win.Notifications.LightBox.Account
 
             // The caller's texts are re-raised too, so they refresh after a language switch along
             // with the fixed button label.
-            L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(Title),
+            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title),
                 nameof(Subtitle),
                 nameof(Text),
                 nameof(ButtonText));
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
 
         #endregion

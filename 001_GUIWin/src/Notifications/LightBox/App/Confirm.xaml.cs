@@ -37,11 +37,13 @@ namespace GUI.Win.Notifications.LightBox.App
             AffirmCommand = new RelayCommand(obj => affirmAction?.Invoke());
             NegativeCommand = new RelayCommand(obj => negativeAction?.Invoke());
 
-            L.LocaleChanged += (s, e) =>
+            EventHandler localeChanged = (s, e) =>
             {
                 foreach (var name in new[] { nameof(Title), nameof(Message), nameof(AffirmText), nameof(NegativeText) })
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             };
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
@@ -29,11 +30,13 @@ namespace GUI.Win.Notifications.LightBox.App
             ButtonCommand = buttonCommand;
             History = browserData.History ?? new List<string>();
 
-            L.LocaleChanged += (s, e) =>
+            EventHandler localeChanged = (s, e) =>
             {
                 foreach (var name in new[] { nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText) })
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             };
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
     }
 }

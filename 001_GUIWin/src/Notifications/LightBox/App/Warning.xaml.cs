@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using GetText;
@@ -25,7 +26,9 @@ namespace GUI.Win.Notifications.LightBox.App
         {
             InitializeComponent();
             LayoutRoot.DataContext = this;
-            L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(ButtonMessage));
+            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(Title), nameof(Message), nameof(ButtonMessage));
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
 
         protected virtual void OnPropertyChanged(params string[] propertyNames)

@@ -33,11 +33,13 @@ namespace GUI.Win.Notifications.LightBox.App
                 closeAction?.Invoke();
             });
 
-            L.LocaleChanged += (s, e) =>
+            EventHandler localeChanged = (s, e) =>
             {
                 foreach (var name in new[] { nameof(Title), nameof(Message), nameof(SuppressText), nameof(ButtonText) })
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             };
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -59,7 +60,9 @@ namespace GUI.Win.Notifications.LightBox.App
 
             // The text properties are get-only, so a language switch reaches the bindings only
             // through these change notifications.
-            L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
             // The caller's list is exposed as is. It is not filtered here and may be empty.
             Cache = itemList;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -66,7 +67,9 @@ namespace GUI.Win.Notifications.LightBox.App
             }
 
             // Re-raises the three texts so bound labels pick up the new language.
-            L.LocaleChanged += (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+            EventHandler localeChanged = (s, e) => OnPropertyChanged(nameof(HeaderText), nameof(DescriptionText), nameof(ButtonText));
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
 
             // This is the browser's own list, not a copy, so it already carries the placeholder
             // usernames set above.

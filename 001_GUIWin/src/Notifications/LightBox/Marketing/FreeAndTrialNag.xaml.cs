@@ -48,11 +48,13 @@ namespace GUI.Win.Notifications.LightBox.Marketing
             UpgradeCommand = new RelayCommand(obj => upgradeAction());
             CloseCommand = new RelayCommand(obj => closeAction());
 
-            L.LocaleChanged += (s, e) =>
+            EventHandler localeChanged = (s, e) =>
             {
                 foreach (var name in new[] { nameof(Title), nameof(Message), nameof(DataPoints), nameof(RestrictionText), nameof(UpgradeText), nameof(CloseText) })
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             };
+            Loaded += (s, e) => L.LocaleChanged += localeChanged;
+            Unloaded += (s, e) => L.LocaleChanged -= localeChanged;
         }
     }
 }
