@@ -139,13 +139,12 @@ namespace SharedDesktop.Vpn
         }
 
         /// <summary>
-        /// One entry for each node across all locations. Every location needs non-null NodeData for
-        /// SelectMany to succeed.
+        /// One entry for each node across all locations. A location whose NodeData is null adds none.
         /// </summary>
         public List<HostEntry> HostFileEntries()
         {
             return Loadable<VpnLocationList>.Instance.Locations.ToList()
-                .SelectMany(i => i.NodeData)
+                .SelectMany(i => i.NodeData ?? new List<VpnNode>())
                 .Select(i => new HostEntry(i.Hostname, i.IkevIP))
                 .ToList();
         }
@@ -157,7 +156,7 @@ namespace SharedDesktop.Vpn
         public List<ADDR_AND_MASK> WfpRemoteIps()
         {
             // OpenVPN and IKEv2 connect to different remote IPs, we need to open firewall on both
-            var serverList = Loadable<VpnLocationList>.Instance.Locations.ToList().SelectMany(p => p.NodeData).ToList();
+            var serverList = Loadable<VpnLocationList>.Instance.Locations.ToList().SelectMany(p => p.NodeData ?? new List<VpnNode>()).ToList();
             var ikev2Ips = serverList.Select(ip => new ADDR_AND_MASK { szIpAddr = ip.IkevIP, szMask = StringTable.LookupString626() }).ToList();
             ikev2Ips.AddRange(serverList.Select(i => new ADDR_AND_MASK { szIpAddr = i.OpenVpnIP, szMask = StringTable.LookupString626() }));
 

@@ -105,7 +105,7 @@ namespace SharedDesktop.Vpn
 
         public void InvalidateLocale(string ieftLanguageTag)
         {
-            OnPropertyChanged(nameof(Name), nameof(DisplayNameUpper), nameof(SortAscValue));
+            OnPropertyChanged(nameof(Name), nameof(DisplayName), nameof(DisplayNameUpper), nameof(SortAscValue));
         }
 
         protected virtual void OnPropertyChanged(params string[] propertyNames)

@@ -11,6 +11,7 @@ using SharedDesktop.Vpn;
 using SSCore;
 using SSCore.Api;
 using SSCore.Api.DalrotiaVpn;
+using SSCore.Api.Requests;
 using SSCore.User;
 using Utilizr;
 using Utilizr.Conversion;
@@ -264,6 +265,10 @@ namespace Security.Tests
             Assert.Equal(2 * 4 + 1, remote.Count);
             Assert.Equal("203.0.113.11", remote[4].szIpAddr);
             Assert.Single(_provider.WfpLocalIps());
+
+            Loadable<VpnLocationList>.Instance.Locations.Add(new VpnLocation { LocationName = "Spain", Hostname = "es.vpn.test" });
+            Assert.Equal(4, _provider.HostFileEntries().Count);
+            Assert.Equal(2 * 4 + 1, _provider.WfpRemoteIps().Count);
         }
     }
 }
