@@ -103,7 +103,7 @@ namespace SharedDesktop.Vpn
             IsFavourite = favouriteServers?.Contains(Id) ?? false;
         }
 
-        public void InvalidateLocale(string ieftLanguageTag)
+        public void InvalidateLocale(string ietfLanguageTag)
         {
             OnPropertyChanged(nameof(Name), nameof(DisplayName), nameof(DisplayNameUpper), nameof(SortAscValue));
         }

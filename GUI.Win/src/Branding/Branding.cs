@@ -9,7 +9,7 @@ namespace Branding.Desktop
         /// <summary>
         /// The evaluation trial named with the brand, for texts that mention it.
         /// </summary>
-        public static ITranslatable SafeBrandedEvaulationTrialMessage => L._i("your {0} free trial", () => L.args(Loadable<Config>.Instance.BrandDisplayName));
+        public static ITranslatable SafeBrandedEvaluationTrialMessage => L._i("your {0} free trial", () => L.args(Loadable<Config>.Instance.BrandDisplayName));
     }
 
     public enum ConfirmButtonColour

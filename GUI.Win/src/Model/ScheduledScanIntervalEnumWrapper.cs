@@ -7,16 +7,16 @@ namespace GUI.Win.Model
     public class ScheduledScanIntervalEnumWrapper : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        public ScheduledScanInterval Internval { get; }
+        public ScheduledScanInterval Interval { get; }
         /// <summary>
         /// Recomputed on every read, so a binding refreshed by LocaleChange picks up the current
         /// language.
         /// </summary>
-        public ITranslatable FriendlyName => Internval.ToFriendlyString();
+        public ITranslatable FriendlyName => Interval.ToFriendlyString();
 
         public ScheduledScanIntervalEnumWrapper(ScheduledScanInterval interval)
         {
-            this.Internval = interval;
+            this.Interval = interval;
         }
 
         public void LocaleChange()

@@ -660,7 +660,7 @@ namespace GUI.Win.ViewModel
                         // example, 3 browsers give 15 segments, a 75 s estimate. The browser
                         // filtered out above is also left out of the analytics in
                         // ScanCompleteAnalytics.
-                        browsers.ForEach(delegate (AbstractWebData segment)
+                        browsers.ForEach(delegate (AbstractWebData browser)
                         {
                             _progressEstimator.AddSegments(
                                 new ProgressEstimatorSegment(ESTIMATE_SEGMENT_SECONDS * 1000),
@@ -1552,7 +1552,7 @@ namespace GUI.Win.ViewModel
         /// <summary>
         /// Hides the current lightbox rather than replacing it.
         /// </summary>
-        private void CloseCurrentLightBox(object paramter = null)
+        private void CloseCurrentLightBox(object parameter = null)
         {
             if (this.CurrentLightBox == null) return;
             this.CurrentLightBox.Show = false;
@@ -1634,7 +1634,7 @@ namespace GUI.Win.ViewModel
                 restrictionDisplayText:
                     isFreeScanTrial
                     ? L._i(afc.ary.ZM(), () => L.args(brandName, Loadable<Account>.Instance.FreeScanGracePeriodHours))
-                    : L._i(afc.ary.zV(), () => L.args(Text.SafeBrandedEvaulationTrialMessage.Translation, brandName)),
+                    : L._i(afc.ary.zV(), () => L.args(Text.SafeBrandedEvaluationTrialMessage.Translation, brandName)),
 
                 origin:
                     isFreeScanTrial

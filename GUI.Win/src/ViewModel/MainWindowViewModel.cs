@@ -133,7 +133,7 @@ namespace GUI.Win.ViewModel
             CurrentLightBox.Show = false;
         }
 
-        public void ShowErrorLightgbox(ITranslatable message)
+        public void ShowErrorLightbox(ITranslatable message)
         {
             ShowLightBox(() => new Warning
             {

@@ -26,10 +26,10 @@ namespace GUI.Win.ViewModel.Settings
 
         public ScheduledScanIntervalEnumWrapper SelectedInterval
         {
-            get => Intervals.First(i => i.Internval == Loadable<UIState>.Instance.ScheduledScanInterval);
+            get => Intervals.First(i => i.Interval == Loadable<UIState>.Instance.ScheduledScanInterval);
             set
             {
-                Loadable<UIState>.Instance.ScheduledScanInterval = value.Internval;
+                Loadable<UIState>.Instance.ScheduledScanInterval = value.Interval;
                 Loadable<UIState>.SaveInstanceAsync();
                 OnPropertyChanged();
             }

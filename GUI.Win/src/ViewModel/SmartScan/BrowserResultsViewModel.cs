@@ -346,7 +346,7 @@ namespace GUI.Win.ViewModel.SmartScan
             if (vm != null)
                 vm.ShowWarning(title, message);
             else
-                MainWindowViewModel.Instance.ShowErrorLightgbox(message);
+                MainWindowViewModel.Instance.ShowErrorLightbox(message);
         }
 
         #endregion

@@ -4,7 +4,7 @@ using Utilzr.WPF;
 namespace GUI.Win.Notifications.LightBox.Account
 {
     /// <summary>
-    /// Interaction logic for InAppSubscription.xaml
+    /// Interaction logic for InAppPurchase.xaml
     /// </summary>
     public partial class InAppPurchase
     {

@@ -12,7 +12,7 @@ using Utilzr.WPF;
 namespace GUI.Win.Notifications.LightBox.Account
 {
     /// <summary>
-    /// Interaction logic for InAppSubscriptionOrderProcessing.xaml
+    /// Interaction logic for InAppPurchaseOrderProcessing.xaml
     /// </summary>
     public partial class InAppPurchaseOrderProcessing : INotifyPropertyChanged
     {
@@ -117,7 +117,7 @@ namespace GUI.Win.Notifications.LightBox.Account
         /// <summary>
         /// This is virtual so subclasses can change closing. A null callback is ignored.
         /// </summary>
-        protected virtual void CloseLightbox(object paramter = null)
+        protected virtual void CloseLightbox(object parameter = null)
         {
             _closeCallback?.Invoke();
         }
