@@ -21,7 +21,7 @@ namespace GUI.Win.Model
 
         public void LocaleChange()
         {
-            this.OnPropertyChanged(new[] { nameof(this.FriendlyName) });
+            this.OnPropertyChanged(nameof(this.FriendlyName));
         }
         
         protected virtual void OnPropertyChanged(params string[] propertyNames)

@@ -817,7 +817,7 @@ namespace GUI.Win.ViewModel
                 });
 
                 // Stores the completion time as a Unix timestamp in seconds, UTC.
-                Loadable<UIState>.Instance.BrowsersLastScannedUtc = (long)DateTime.UtcNow.ToUnixTimestamp(DateTimeKind.Utc);
+                Loadable<UIState>.Instance.BrowsersLastScannedUtc = DateTime.UtcNow.ToUnixTimestamp(DateTimeKind.Utc);
                 Loadable<UIState>.Instance.SaveAsync(afc.ary.h());
                 this.OnScanCompleted();
             }

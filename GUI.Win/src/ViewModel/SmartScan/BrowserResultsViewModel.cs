@@ -306,7 +306,7 @@ namespace GUI.Win.ViewModel.SmartScan
                 // instead; close and show must use the same host or the confirm box cannot be
                 // dismissed.
                 Action closeAction = vm == null
-                    ? (Action)(() => MainWindowViewModel.Instance.CloseCurrentLightBox())
+                    ? () => MainWindowViewModel.Instance.CloseCurrentLightBox()
                     : () => vm.CloseLightBox();
 
                 var lightBox = new LightBoxInfo(new Confirm(
